@@ -1,7 +1,7 @@
 using System;
 using xClass;
 
-namespace Dalralor
+namespace xClass
 {
 	public interface ICorelDraw
 	{
