@@ -472,15 +472,15 @@ namespace Dalralor
 
         /// <summary>
         /// Returns the row pitch that splits height into a whole number of rows, closest to the
-        /// diameter plus the spacing. It returns abstandEingabe2 alone when the rows fit exactly. A
-        /// height smaller than one pitch gives 0 rows, so the division at 414 is by -1.
+        /// diameter plus the spacing. It returns abstandEingabe2 alone when the rows fit exactly or
+        /// when the height is smaller than one pitch, so that no row fits.
         /// </summary>
         private double CalculateDistance(double height, double durchmesserMM2, double abstandEingabe2)
         {
             double dist2, dist1;
             int anzahlSteine = (int)Math.Floor(height / (abstandEingabe2 + durchmesserMM2));
             double dist = abstandEingabe2;
-            if (anzahlSteine * (abstandEingabe2 + durchmesserMM2) < height)
+            if (anzahlSteine * (abstandEingabe2 + durchmesserMM2) < height && anzahlSteine > 0)
             {
                 dist2 = (height) / (anzahlSteine - 1); //Größere Länge 
                 dist1 = (height) / (anzahlSteine); //Kleinere Länge
