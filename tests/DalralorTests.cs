@@ -124,7 +124,7 @@ public class DalralorTests
         z.Lauf(doppel: true);
 
         Assert.Equal(new[] { "g", "g", "g", "g", "g" }, z.Ebene("Strasskontur").Elements().Select(e => e.Name.LocalName));
-        Assert.All(z.Ebene("Strasskontur").Elements(), g => Assert.Equal(1, g.Elements().Select(c => c.ToString()).Distinct().Count()));
+        Assert.All(z.Ebene("Strasskontur").Elements(), g => Assert.Single(g.Elements().Select(c => c.ToString()).Distinct()));
         Assert.Equal(10, z.Steine("Strasskontur").Count);
         Assert.Equal(5, anzSteine);
     }
@@ -159,7 +159,7 @@ public class DalralorTests
 
         Assert.Equal(new[] { "Abbruch!" }, z.Meldungen);
         if (loeschen)
-            Assert.Equal(new[] { "A" }, z.Svg.Elements().Select(g => (string)g.Attribute("id")));
+            Assert.Equal("A", (string)z.Svg.Elements().Single().Attribute("id"));
         else
             Assert.Equal(3, z.Steine("Strasskontur").Count);
     }
