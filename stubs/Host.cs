@@ -195,7 +195,6 @@ namespace Corel.Interop.CorelDRAW
         internal double rx, ry;
         internal List<Shape> children;
         internal string fill;
-        internal string cls = "";
 
         internal static Shape Curve(List<Sub> subs, string fill)
         {
@@ -239,11 +238,7 @@ namespace Corel.Interop.CorelDRAW
             layer.shapes.Remove(this);
         }
 
-        public void ConvertToCurves()
-        {
-            type = cdrShapeType.cdrCurveShape;
-            cls = "";
-        }
+        public void ConvertToCurves() { type = cdrShapeType.cdrCurveShape; }
 
         /// <summary>Counter-clockwise by angle degrees about the centre of the bounding box.</summary>
         public void Rotate(double angle)
@@ -326,7 +321,6 @@ namespace Corel.Interop.CorelDRAW
             {
                 case "path":
                     shape.type = cls.Contains("text") ? cdrShapeType.cdrTextShape : cdrShapeType.cdrCurveShape;
-                    shape.cls = cls.Contains("text") ? "text" : "";
                     shape.subs = Sub.Parse((string)e.Attribute("d"));
                     break;
                 case "circle":
@@ -353,7 +347,7 @@ namespace Corel.Interop.CorelDRAW
                 e = new XElement(ns + "path", new XAttribute("d", string.Join(" ", subs.Select(s => s.ToString()))));
             if (fill != null)
                 e.SetAttributeValue("fill", fill);
-            string classes = (cls + (Selected ? " selected" : "")).Trim();
+            string classes = ((type == cdrShapeType.cdrTextShape ? "text" : "") + (Selected ? " selected" : "")).Trim();
             if (classes != "")
                 e.SetAttributeValue("class", classes);
             return e;
