@@ -66,6 +66,11 @@ public class DalralorTests
         Zeichnung gleich = new Zeichnung(version, linie);
         gleich.Lauf(check1: true);
         Assert.Equal("0 0|10 0|3.333 0|6.667 0", Zeichnung.Orte(gleich.Steine("Strasskontur")));
+
+        // A section shorter than the spacing keeps it and gets its stone at the corner.
+        Zeichnung kurz = new Zeichnung(version, "<path d=\"M 0 0 L 10 0 L 10 2 L 20 2\" fill=\"none\"/>");
+        kurz.Lauf(check1: true);
+        Assert.Equal("0 0|10 0|10 2|13.333 2|16.667 2|20 2|3.333 0|6.667 0", Zeichnung.Orte(kurz.Steine("Strasskontur")));
     }
 
     [Theory]
@@ -75,10 +80,15 @@ public class DalralorTests
     public void Fuellmuster_setzt_Steine_nur_in_gefuellte_Formen_auf_die_Fuellebene(int version, int muster)
     {
         Zeichnung z = new Zeichnung(version, Quadrat + "<path d=\"M 30 0 L 50 0 L 50 20 L 30 20 Z\" fill=\"none\"/>");
-        z.Lauf(kontur: false, fuellung: true, nurGefuellte: true, eigeneEbene: true, muster: muster, winkel: muster == 1 ? 30 : 0, d2: 2, a2: 3);
+        // Without a contour and without "Eigene Füllebene" the fill still gets its own layer; the angle
+        // shifts the rows of patterns 2 and 3.
+        z.Lauf(kontur: false, fuellung: true, nurGefuellte: true, muster: muster, winkel: -30, d2: 2, a2: 3);
 
         List<double[]> steine = z.Steine("Strassfüllung");
         Assert.True(steine.Count > 10, steine.Count + " Steine");
+        // Pattern 2 shifts every other row by 0.3 of the spacing, and its first stone stands there.
+        if (muster == 2)
+            Assert.Equal("0.9 10|0.9 15|0.9 5", Zeichnung.Orte(steine.Where(s => s[0] < 2)));
         Assert.All(steine, s => Assert.True(s[0] > 0 && s[0] < 20 && s[1] > 0 && s[1] < 20, Zeichnung.Orte(new[] { s })));
         Assert.All(steine, s => Assert.True(steine.Where(t => t != s).All(t => Math.Sqrt(Math.Pow(s[0] - t[0], 2) + Math.Pow(s[1] - t[1], 2)) > 2), Zeichnung.Orte(new[] { s })));
         // The temporary fill and text layers are gone.
@@ -88,10 +98,10 @@ public class DalralorTests
     [Theory, InlineData(0), InlineData(1), InlineData(2)]
     public void Kleiner_Ring_bekommt_einen_Stein_in_der_Mitte_ein_schmaler_Streifen_Steine_auf_der_Mittellinie(int version)
     {
-        // The contour ring of pattern 0 is 1 mm square, smaller than a stone of 2 mm.
-        Zeichnung klein = new Zeichnung(version, "<path d=\"M 0 0 L 7 0 L 7 7 L 0 7 Z\"/>");
+        // The contour ring of pattern 0 is two squares of 1 mm, each smaller than a stone of 2 mm.
+        Zeichnung klein = new Zeichnung(version, "<path d=\"M 0 0 L 7 0 L 7 7 L 0 7 Z M 20 0 L 27 0 L 27 7 L 20 7 Z\"/>");
         klein.Lauf(kontur: false, fuellung: true, eigeneEbene: true, d2: 2, a2: 2);
-        Assert.Equal("3.5 3.5", Zeichnung.Orte(klein.Steine("Strassfüllung")));
+        Assert.Equal("23.5 3.5|3.5 3.5", Zeichnung.Orte(klein.Steine("Strassfüllung")));
 
         // Here the ring is a strip of 13 by 0.04 mm with four nodes.
         Zeichnung streifen = new Zeichnung(version, "<path d=\"M 0 0 L 20 0 L 20 7.04 L 0 7.04 Z\"/>");
@@ -176,11 +186,29 @@ public class DalralorTests
     }
 
     [Theory, InlineData(0), InlineData(1), InlineData(2)]
-    public void Fuellung_einer_Form_niedriger_als_ein_Reihenabstand_endet(int version)
+    public void Fuellreihen_liegen_einen_halben_Reihenabstand_auseinander(int version)
     {
-        Zeichnung z = new Zeichnung(version, "<path d=\"M 0 0 L 20 0 L 20 2 L 0 2 Z\"/>");
-        z.Lauf(kontur: false, fuellung: true, eigeneEbene: true, muster: 2, d2: 3, a2: 1);
-        Assert.Equal(new[] { "Fertig!" }, z.Meldungen);
-        Assert.NotEmpty(z.Steine("Strassfüllung"));
+        // Lower than one pitch of 3 + 1 mm: the run ends, with one row half a pitch below the top.
+        Zeichnung flach = new Zeichnung(version, "<path d=\"M 0 0 L 20 0 L 20 3 L 0 3 Z\"/>");
+        flach.Lauf(kontur: false, fuellung: true, eigeneEbene: true, muster: 2, d2: 3, a2: 1);
+        Assert.Equal(new[] { "Fertig!" }, flach.Meldungen);
+        Assert.Equal("1 1|13 1|17 1|5 1|9 1", Zeichnung.Orte(flach.Steine("Strassfüllung")));
+
+        // 20 mm hold exactly five pitches of 1 + 3 mm.
+        Zeichnung genau = new Zeichnung(version, Quadrat);
+        genau.Lauf(kontur: false, fuellung: true, eigeneEbene: true, muster: 2, d2: 1, a2: 3);
+        Assert.Equal("2 4 6 8 10 12 14 16 18", string.Join(" ", genau.Steine("Strassfüllung").Select(s => s[1]).Distinct().OrderBy(y => y)));
+    }
+
+    [Theory, InlineData(0), InlineData(1), InlineData(2)]
+    public void Zwei_gleiche_Formen_werden_gleich_gefuellt(int version)
+    {
+        Zeichnung z = new Zeichnung(version, Quadrat + "<path d=\"M 30 0 L 50 0 L 50 20 L 30 20 Z\"/>");
+        z.Lauf(kontur: false, fuellung: true, eigeneEbene: true, muster: 3, winkel: -30, d2: 2, a2: 3);
+
+        // Each square's rows are its own lines only, counted from its first, so both get the same stones.
+        List<double[]> steine = z.Steine("Strassfüllung");
+        Assert.NotEmpty(steine);
+        Assert.Equal(Zeichnung.Orte(steine.Where(s => s[0] < 25)), Zeichnung.Orte(steine.Where(s => s[0] > 25).Select(s => new[] { s[0] - 30, s[1] })));
     }
 }

@@ -100,8 +100,8 @@ namespace Dalralor
                 if ((!kontur) & (subPath.Closed) & (Convert.ToDouble(subPath.SizeHeight) < durchmesserMM + (2 * abstandEingabe)) & (Convert.ToDouble(subPath.SizeWidth) < durchmesserMM + (2 * abstandEingabe)))
                 {
                     //Erstellen einer Ellipse in der Mitte der Form
-                    erstePositionX = aktiveShape.RightX - aktiveShape.SizeWidth / 2;
-                    erstePositionY = aktiveShape.TopY - aktiveShape.SizeHeight / 2;
+                    erstePositionX = subPath.PositionX + subPath.SizeWidth / 2;
+                    erstePositionY = subPath.PositionY - subPath.SizeHeight / 2;
 
                     if ((!CheckCollision(erstePositionX, erstePositionY, durchmesserMM, !kontur, subPath)) & subPath.IsPointInside(erstePositionX, erstePositionY))
                     {
@@ -274,12 +274,11 @@ namespace Dalralor
                         anzStrass = (int)Math.Floor(aktAbschnlt.length / abstandEingabe);
                         abstand = abstandEingabe;
 
-                        if ((anzStrass * abstandEingabe < aktAbschnlt.length) & check1)
+                        if ((anzStrass * abstandEingabe < aktAbschnlt.length) & check1 & anzStrass > 0)
                         {
                             // With anzStrass at 1 this divides by zero and gives infinity, which
-                            // then loses the comparison. With anzStrass at 0 both values are
-                            // infinite and abstand becomes infinity, so the while loop places no
-                            // further stones.
+                            // then loses the comparison. A section shorter than one spacing
+                            // (anzStrass 0) keeps the entered spacing.
                             abstand1 = aktAbschnlt.length / (anzStrass - 1);
                             abstand2 = aktAbschnlt.length / anzStrass;
 
@@ -347,10 +346,9 @@ namespace Dalralor
                             //zeichne Anfangsstrass
                             if (start == true)
                             {
-                                // The collision check uses the node's own x, but the stone is
-                                // drawn at the shifted newX. An offset stone can therefore sit
-                                // closer to others than the check assumed.
-                                if ((CheckCollision(segment.StartNode.PositionX, segment.StartNode.PositionY, durchmesserMM, !kontur, subPath) == false))
+                                // The collision check and the stored place use the shifted newX,
+                                // where the stone is drawn.
+                                if ((CheckCollision(newX, segment.StartNode.PositionY, durchmesserMM, !kontur, subPath) == false))
                                 {
                                     strasssteinEinzel = newLayer.CreateEllipse2(newX, segment.StartNode.PositionY, durchmesserMM / 2, durchmesserMM / 2, 90, 90, false);
                                     if (doubleCut == true)
@@ -363,7 +361,7 @@ namespace Dalralor
                                     anz += 1;
                                     anzSteineGlob++;
                                     OnSetProgress(Convert.ToInt32(Math.Floor(anz * 100d / anzahlEllipsen)), gesamtShapes, newStep, newProgress, vorgang, anzSteineGlob);
-                                    nodeList.Add(segment.StartNode.PositionX.ToString() + "_" + segment.StartNode.PositionY.ToString());
+                                    nodeList.Add(newX.ToString() + "_" + segment.StartNode.PositionY.ToString());
                                 }
 
                                 // abstand1 holds the distance still to travel before the next
@@ -495,11 +493,12 @@ namespace Dalralor
             // gives a pitch of 5 and floor(20/5) = 4 rows.
             int anzahlReihen = (int)Math.Floor(height / (abstandEingabe2 + durchmesserMM2));
 
-            double abstand = abstandEingabe2;
+            double abstand = abstandEingabe2 + durchmesserMM2;
             
             // Rescaling happens only when the rows do not fill the height exactly and at least one
-            // row fits. With exactly one row, height/(rows-1) divides by zero and gives infinity,
-            // so the other candidate, height/rows, wins the comparison.
+            // row fits; otherwise the pitch itself is returned. With exactly one row,
+            // height/(rows-1) divides by zero and gives infinity, so the other candidate,
+            // height/rows, wins the comparison.
             if ((anzahlReihen * (abstandEingabe2 + durchmesserMM2) < height) & anzahlReihen > 0)
             {
                 sollAbstand = height / (anzahlReihen - 1);
@@ -508,8 +507,7 @@ namespace Dalralor
                 // Whichever candidate lies closer to the requested pitch wins: one that spreads
                 // the rows over the full height with ends on both edges, or one that divides the
                 // height evenly. Example: height 22, pitch 5, 4 rows gives 22/3 ≈ 7.33 or 22/4 =
-                // 5.5, and 5.5 is chosen. When no rescaling happens, only the gap is returned,
-                // without the diameter.
+                // 5.5, and 5.5 is chosen.
                 if (Math.Abs((abstandEingabe2 + durchmesserMM2) - sollAbstand) < Math.Abs((abstandEingabe2 + durchmesserMM2) - istAbstand))
                 {
                     abstand = sollAbstand;
@@ -633,6 +631,7 @@ namespace Dalralor
             int anz = 0; //Anzahl SteinePerShape
 
             cancel = false;
+            globalAnzahlSteps = 0; aktualGlobalStep = 0; anzSteineGlob = 0;
             bool lineSegmentFillError = false;
             decimal fillAngelTemp = 0;
             CrDRW3.Effect contourEffect;
@@ -689,8 +688,7 @@ namespace Dalralor
             int y = 0;
 
             // Each source shape counts as one step, and each closed or text shape that will be
-            // filled counts as one more. When check3 is set, only shapes with a fill count. The
-            // total is added to what earlier runs left, because globalAnzahlSteps is never reset.
+            // filled counts as one more. When check3 is set, only shapes with a fill count.
             if (check2)
             {
                 foreach (CrDRW3.Shape shape1 in aktiveShapes)
@@ -719,7 +717,7 @@ namespace Dalralor
             OnglobAnzahlStepsChange();
 
 
-            if (check2 & check4)
+            if (check2 & (check4 | !konturStrass))
             {
                 //Füllungebene finden und anlegen
                 layerName = "Strassfüllung"; check = false;
@@ -826,7 +824,7 @@ namespace Dalralor
                                 catch (System.Exception)
                                 {
                                     lineSegmentFillError = true;
-                                    continue;
+                                    lines = new ShapeRange();
                                 }
                                 
                                 
@@ -898,10 +896,9 @@ namespace Dalralor
                                 line.UngroupAll();
                             }
 
-                            // Every shape on the temporary fill layer is processed. This layer
-                            // collects lines from all source shapes, so lines left from earlier
-                            // shapes are stepped again, and stones already placed block
-                            // duplicates.
+                            // Every shape on the temporary fill layer is processed. The layer is
+                            // made anew after each source shape, so it holds only this shape's
+                            // lines.
                             anzStrassgruppe = fillLayer.Shapes.Count;
                             if (anzStrassgruppe == 0) anzStrassgruppe = 1;
                             y = 0;
@@ -924,6 +921,7 @@ namespace Dalralor
                                 newProgress = false;
                             }
                             newProgress = true;
+                            fillLayer.Delete(); fillLayer = app.ActiveDocument.ActivePage.CreateLayer("FillLayerTemp");
                         }
                     }
                 }

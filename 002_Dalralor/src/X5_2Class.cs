@@ -115,8 +115,8 @@ namespace Dalralor
 				// stone at the shape's centre instead of an outline.
 				if(!kontur && sp.Closed && sp.SizeHeight<(durchmesserMM+2*abstandEingabe) && sp.SizeWidth<(durchmesserMM+2*abstandEingabe))
 				{
-					xt=aktiveShape.RightX-aktiveShape.SizeWidth/2;
-					yt=aktiveShape.TopY-aktiveShape.SizeHeight/2;
+					xt=sp.PositionX+sp.SizeWidth/2;
+					yt=sp.PositionY-sp.SizeHeight/2;
 					if(!CheckCollision(xt,yt,durchmesserMM,!kontur,sp) && sp.IsPointInside(xt,yt))
 					{
 						temp=newLayer.CreateEllipse2(xt,yt,durchmesserMM/2,durchmesserMM/2,90,90,false);
@@ -265,10 +265,11 @@ namespace Dalralor
 						cont=true;
 						// With check1, the spacing is stretched or shrunk so stones divide the run
 						// evenly. Example: run 10 and spacing 3 give i=3; 10/2=5 and 10/3≈3.33, so
-						// 3.33 is chosen as the one closer to 3.
+						// 3.33 is chosen as the one closer to 3. A run shorter than the spacing
+						// (i=0) keeps the spacing.
 						i=(int)Math.Floor(ab.length/abstandEingabe);
 						distEin=abstandEingabe;
-						if((i*abstandEingabe)<ab.length && check1)
+						if((i*abstandEingabe)<ab.length && check1 && i>0)
 						{
 							dist1=ab.length/(i-1);
 							dist2=ab.length/i;
@@ -332,7 +333,7 @@ namespace Dalralor
 								// Later segments continue from the carried-over distance.
 								if(cont)
 								{
-									if(!CheckCollision(segment.StartNode.PositionX,segment.StartNode.PositionY,durchmesserMM,!kontur,sp))
+									if(!CheckCollision(yt,segment.StartNode.PositionY,durchmesserMM,!kontur,sp))
 									{
 										temp=newLayer.CreateEllipse2(yt,(segment.StartNode.PositionY),durchmesserMM/2,durchmesserMM/2,90,90,false);
 										if(doubleCut)
@@ -345,7 +346,7 @@ namespace Dalralor
 										anzahlSteine++;
 										anzSteineGlob++;
 										OnSetProgress(Convert.ToInt32(Math.Floor((anzahlSteine*100d/anzahlSchritte))),gesamtShapes,newStep,newProgress,vorgang,anzSteineGlob);
-										nodeList.Add((segment.StartNode.PositionX.ToString())+"_"+(segment.StartNode.PositionY.ToString()));
+										nodeList.Add((yt.ToString())+"_"+(segment.StartNode.PositionY.ToString()));
 									}
 									dist=distEin;
 									r=segment.Length;
@@ -452,16 +453,16 @@ namespace Dalralor
 		}
 
 		/// <summary>
-		/// Returns the gap to use between fill lines so that lines of pitch diameter+gap fit the
-		/// height evenly. It returns abstandEingabe2 itself when the height is already an exact
-		/// multiple, and a full pitch otherwise. Example: height 22, gap 2, diameter 3 give pitch 5
+		/// Returns the pitch to use between fill lines so that lines of pitch diameter+gap fit the
+		/// height evenly. It returns diameter+gap itself when the height is an exact multiple or below
+		/// one pitch, and a fitted pitch otherwise. Example: height 22, gap 2, diameter 3 give pitch 5
 		/// and i=4; 20&lt;22, so it compares 22/3≈7.33 with 22/4=5.5 and returns 5.5.
 		/// </summary>
 		private double CalculateDistance(double height,double durchmesserMM2,double abstandEingabe2)
 		{
 			double distEin=0;
 			int i=(int)Math.Floor(height/(abstandEingabe2+durchmesserMM2));
-			distEin=abstandEingabe2;
+			distEin=abstandEingabe2+durchmesserMM2;
 			double dist1,dist2;
 			if(i>0 && (i*(abstandEingabe2+durchmesserMM2))<height)
 			{
@@ -596,6 +597,7 @@ namespace Dalralor
 		{
 			int anzahlSteine=0;
 			cancel=false;
+			globalAnzahlSteps=0; aktualGlobalStep=0; anzSteineGlob=0;
 			bool errorOccured=false;
 			decimal actFillAngle=0;
 			Corel.Interop.CorelDRAW.Effect conturLine;
@@ -677,7 +679,7 @@ namespace Dalralor
 			}
 			globalAnzahlSteps+=aktiveShapes.Count;
 			OnglobAnzahlStepsChange();
-			if(check2 && check4)
+			if(check2 && (check4 || !konturStrass))
 			{
 				newLayerName="Strassfüllung";
 				found=false;
@@ -776,7 +778,7 @@ namespace Dalralor
 							catch(Exception x)
 							{
 								errorOccured=true;
-								continue;
+								separation=new ShapeRange();
 							}
 							foreach(Corel.Interop.CorelDRAW.Shape sep in separation)
 							{
@@ -856,6 +858,7 @@ namespace Dalralor
 							newProgress=false;
 						}
 						newProgress=true;
+						fillLayer.Delete(); fillLayer=app.ActiveDocument.ActivePage.CreateLayer("FillLayerTemp");
 					}
 				}
 				isOnLayer=false;

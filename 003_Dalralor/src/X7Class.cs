@@ -100,8 +100,8 @@ namespace Dalralor
                 {
                     // Here y holds the centre X and x holds the centre Y. Both are passed to the
                     // calls below in this same order, so the swap has to stay consistent.
-                    y = aktiveShape.RightX - aktiveShape.SizeWidth / 2;
-                    x = aktiveShape.TopY - aktiveShape.SizeHeight / 2;
+                    y = subPath.PositionX + subPath.SizeWidth / 2;
+                    x = subPath.PositionY - subPath.SizeHeight / 2;
                     //Überprüft ob der Punkt bereits belegt ist, sonst wird ein Kreis gezeichnet und alle Details für die Bearbeitung des Steins zurückgegeben
                     if (!CheckCollision(y, x, durchmesserMM, !kontur, subPath) && subPath.IsPointInside(y, x))
                     {
@@ -268,15 +268,15 @@ namespace Dalralor
                         if (cancel)
                             return 0;
                         erstesElement = true;
-                        // A section shorter than one spacing gives 0 here. With "uniform
-                        // distribution" on, line 248 would then divide by -1, and an
-                        // anzahlSteineAbschnitt of exactly 1 would divide by zero.
+                        // A section shorter than one spacing gives 0 here and keeps the entered
+                        // spacing. An anzahlSteineAbschnitt of exactly 1 divides by zero below,
+                        // and that infinite candidate loses the comparison.
                         anzahlSteineAbschnitt = (int)Math.Floor(abschnittTemp.length / abstandEingabe);
                         dist1 = abstandEingabe;
                         // The spacing is stretched so the stones split the section evenly. For a
                         // 23 mm section with a 5 mm spacing, 23/3 = 7.67 and 23/4 = 5.75; 5.75 is
                         // closer to 5, so it is used.
-                        if (anzahlSteineAbschnitt * abstandEingabe < abschnittTemp.length && check1) //Wenn Checkbox "Gleichmäßige Verteilung" -> Experimentell
+                        if (anzahlSteineAbschnitt * abstandEingabe < abschnittTemp.length && check1 && anzahlSteineAbschnitt > 0) //Wenn Checkbox "Gleichmäßige Verteilung" -> Experimentell
                         {
                             dist2 = (abschnittTemp.length) / (anzahlSteineAbschnitt - 1); //Größere Länge 
                             dist1 = (abschnittTemp.length) / (anzahlSteineAbschnitt); //Kleinere Länge
@@ -335,12 +335,11 @@ namespace Dalralor
                                     x += kLinie;
                                 }
                             }
-                            // The first stone of a section sits on its start node. The collision
-                            // test uses the unshifted start X, but the ellipse is drawn at the
-                            // shifted x.
+                            // The first stone of a section sits on its start node, moved to the
+                            // shifted x, where it is also checked and recorded.
                             if (erstesElement)
                             {
-                                if (!CheckCollision(Sektor.StartNode.PositionX, Sektor.StartNode.PositionY, durchmesserMM, !kontur, subPath))
+                                if (!CheckCollision(x, Sektor.StartNode.PositionY, durchmesserMM, !kontur, subPath))
                                 {
                                     strass = newLayer.CreateEllipse2(x, Sektor.StartNode.PositionY, durchmesserMM / 2, durchmesserMM / 2, 90, 90);
                                     if (doubleCut)
@@ -353,7 +352,7 @@ namespace Dalralor
                                     anzSteine++;
                                     anzSteineGlob++;
                                     OnSetProgress(Convert.ToInt32(Math.Floor((double)anzSteine * 100 / anzahlSteine)), gesamtShapes, newStep, newProgress, vorgang, anzSteineGlob);
-                                    nodeList.Add(Sektor.StartNode.PositionX.ToString() + "_" + Sektor.StartNode.PositionY.ToString());
+                                    nodeList.Add(x.ToString() + "_" + Sektor.StartNode.PositionY.ToString());
                                 }
 
 
@@ -472,14 +471,14 @@ namespace Dalralor
 
         /// <summary>
         /// Returns the row pitch that splits height into a whole number of rows, closest to the
-        /// diameter plus the spacing. It returns abstandEingabe2 alone when the rows fit exactly or
-        /// when the height is smaller than one pitch, so that no row fits.
+        /// diameter plus the spacing. It returns that pitch itself when the rows fit exactly or when
+        /// the height is smaller than one pitch, so that no row fits.
         /// </summary>
         private double CalculateDistance(double height, double durchmesserMM2, double abstandEingabe2)
         {
             double dist2, dist1;
             int anzahlSteine = (int)Math.Floor(height / (abstandEingabe2 + durchmesserMM2));
-            double dist = abstandEingabe2;
+            double dist = abstandEingabe2 + durchmesserMM2;
             if (anzahlSteine * (abstandEingabe2 + durchmesserMM2) < height && anzahlSteine > 0)
             {
                 dist2 = (height) / (anzahlSteine - 1); //Größere Länge 
@@ -599,6 +598,7 @@ namespace Dalralor
         {
             int anzSteineAll = 0;
             cancel = false;
+            globalAnzahlSteps = 0; aktualGlobalStep = 0; anzSteineGlob = 0;
             bool error = false;
             decimal fillAngelAll = 0;
             Corel.Interop.VGCore.Effect tmpEffect;
@@ -677,12 +677,10 @@ namespace Dalralor
                     }
                 }
             }
-            // globalAnzahlSteps and aktualGlobalStep are fields and are never reset here, so they
-            // keep growing across repeated runs.
             globalAnzahlSteps += aktiveShapes.Count;
             OnglobAnzahlStepsChange();
-            //Wenn beide Checkbox markiert sind -> Neue Ebene starten
-            if (check2 && check4)
+            //Wenn beide Checkbox markiert sind oder keine Kontur -> Neue Ebene starten
+            if (check2 && (check4 || !konturStrass))
             {
                 isLayerError = false;
                 layerName = "Strassfüllung";
@@ -781,7 +779,7 @@ namespace Dalralor
                                 catch(Exception ex)
                                 {
                                     error = true;
-                                    continue;
+                                    fillShape = new Corel.Interop.CorelDRAW.ShapeRange();
                                 }
 
                                 foreach (Corel.Interop.CorelDRAW.Shape temp in fillShape)
@@ -864,6 +862,7 @@ namespace Dalralor
                                 newProgress = false;
                             }
                             newProgress = true;
+                            fillLayer.Delete(); fillLayer = app.ActiveDocument.ActivePage.CreateLayer("FillLayerTemp");
                         }
                     }
                 }
