@@ -408,8 +408,8 @@ namespace Corel.Interop.CorelDRAW
         public double Area { get { return sub.closed ? Math.Abs(sub.SignedArea()) : 0; } }
         public double PositionX { get { return sub.pts.Min(p => p.X); } }
         public double PositionY { get { return sub.pts.Max(p => p.Y); } }
-        public double SizeWidth { get { return sub.pts.Max(p => p.X) - sub.pts.Min(p => p.X); } }
-        public double SizeHeight { get { return sub.pts.Max(p => p.Y) - sub.pts.Min(p => p.Y); } }
+        public double SizeWidth { get { return sub.pts.Max(p => p.X) - PositionX; } }
+        public double SizeHeight { get { return PositionY - sub.pts.Min(p => p.Y); } }
         public Items<Node> Nodes { get { return new Items<Node>(sub.pts.Select(p => new Node(p))); } }
         public Items<Segment> Segments { get { return new Items<Segment>(sub.Segments()); } }
 
